@@ -1,0 +1,60 @@
+namespace ZaldaLor
+{
+    using System;
+    using System.Linq;
+    using System.IO;
+    using System.Collections;
+
+    /// <summary>
+    /// Air-calibration command: header, three ints, 28 zero bytes of padding, then each AirScanData
+    /// block.
+    /// </summary>
+    internal class RunAirScan
+    {
+        public MessageHeader header = new MessageHeader();
+        public Int32 numberOfAirScans;
+        public Int32 unused;
+        public Int32 deltaV;
+        public char[] unused2;
+        public ArrayList airScanData;
+        /// <summary>
+        /// Not written to the header, so header.DataSize stays at whatever MessageHeader gives by
+        /// default.
+        /// </summary>
+        public uint dataSize = 308;
+
+        public RunAirScan()
+        {
+            header.CommandName = "RunAirScan";
+            header.MessageNumber = Convert.ToUInt32(TaskID.AirCalibration);
+        }
+
+        public byte[] ToByteArray()
+        {
+            MemoryStream addressStream = new MemoryStream();
+            BinaryWriter binarywriter = new BinaryWriter(addressStream);
+
+            //Write the message header
+            binarywriter.Write(header.ToByteArray());
+            binarywriter.Write(numberOfAirScans);
+            binarywriter.Write(unused);
+            binarywriter.Write(deltaV);
+
+            //USED TO BE: unsigned long3; // struct align bytes
+            unused2 = new char[7 * 4];
+            unused2.Initialize();
+            binarywriter.Write(unused2);
+
+            //PQAirScanData
+            foreach (Object obj in airScanData)
+            {
+                binarywriter.Write(((AirScanData)obj).ToByteArray());
+            }
+
+            binarywriter.Flush();
+
+            return addressStream.ToArray();
+        }
+
+    }
+}
