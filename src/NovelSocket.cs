@@ -115,11 +115,18 @@ namespace ZaldaLor
         /// </summary>
         public void DisConnect()
         {
-            this.socket.Shutdown(SocketShutdown.Both);
-            this.socket.Disconnect(true);
+            // socket is set to null before Shutdown wakes the pending receive, so CallReceive
+            // stops instead of reconnecting or reading a socket closed on purpose.
+            Socket socket;
+            lock (obj)
+            {
+                socket = this.socket;
+                this.socket = null;
+            }
+            socket.Shutdown(SocketShutdown.Both);
+            socket.Disconnect(true);
             this.isConnected = false;
-            this.socket.Close();
-            this.socket = null;
+            socket.Close();
         }
 
         /// <summary>
@@ -323,16 +330,26 @@ namespace ZaldaLor
             {
                 NovelLog.WriteLog(Log4NetLevel.ERROR, "LansaDexStation", "ZaldaLor", "CallReceive failed, error: {0}", ex.Message);
                 Console.WriteLine(ex.Message);
+                if (socket == null)
+                {
+                    return;
+                }
                 DelayRetry();
             }
             // Blocks this callback thread, retrying every ten seconds, until a reconnect succeeds.
-            while (isConnected == false)
+            while (isConnected == false && socket != null)
             {
                 ReConnect();
                 System.Threading.Thread.Sleep(10000);
                 continue;
             }
-            Run();
+            lock (obj)
+            {
+                if (socket != null)
+                {
+                    Run();
+                }
+            }
         }
 
         private void DelayRetry()

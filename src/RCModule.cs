@@ -15,7 +15,7 @@ namespace ZaldaLor
         private NovelTcpSocket msgSocket = new NovelTcpSocket();
 
         /// <summary>
-        /// A second set of callback-driven channels, used only by _Connect, Run and _SendMsg.
+        /// A second set of callback-driven channels, used only by _Connect, Run, Disconnect and _SendMsg.
         /// </summary>
         private NovelSocket _imageSocket = new NovelSocket();
         private NovelSocket _noImageSocket = new NovelSocket();
@@ -164,6 +164,9 @@ namespace ZaldaLor
             retVal = msgSocket.Disconnect();
             retVal = imageSocket.Disconnect();
             retVal = nonImageSocket.Disconnect();
+            this._msgSocket.DisConnect();
+            this._imageSocket.DisConnect();
+            this._noImageSocket.DisConnect();
 
             return retVal;
         }

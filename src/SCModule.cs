@@ -127,6 +127,8 @@ namespace ZaldaLor
             Int32 nRes = -1;
             nRes = msgSocket.Disconnect();
             nRes = dataSocket.Disconnect();
+            _msgSocket.DisConnect();
+            _dataSocket.DisConnect();
             return nRes;
         }
 

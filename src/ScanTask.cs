@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Linq;
-using Novel.NovelLog;
+using NovelLogManagement;
 using System.Diagnostics;
 
 namespace ZaldaLor
