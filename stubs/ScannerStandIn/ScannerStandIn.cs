@@ -33,8 +33,8 @@ namespace ZaldaLor.StandIn
         // 床的行程（替身自定）
         public const float HzMin = 0f, HzMax = 2000f;
         public const int VtMin = 300, VtMax = 1000;
-        // 热容量（kV·mA·s），scaled 为其百分比
-        public const long HeatCapacity = 2000000;
+        // 热容量（kV·mA·s），scaled 为其百分比；每秒冷却 CoolingPerSecond
+        public const long HeatCapacity = 2000000, CoolingPerSecond = 1000;
         // 找不到已准备扫描时 EndScan 的错误码（替身自定）
         public const uint NoScanPrepared = 3;
         public const int TopoWidth = 982, TopoRowsPerPacket = 20, SliceSize = 512, HeaderLength = 11776;
@@ -67,6 +67,7 @@ namespace ZaldaLor.StandIn
 
         private float tableHz, tableVt = VtMin;
         private long heat;
+        private DateTime cooled = DateTime.Now;
         private List<Cluster> scan;
         private bool scanReady;
         private List<Cluster> lastScan = new List<Cluster>();
@@ -438,7 +439,7 @@ namespace ZaldaLor.StandIn
                 Send(scMsg, null, "EvXray", 10, BitConverter.GetBytes((ushort)1));
                 SendClusterImages(cluster);
                 Send(scMsg, null, "EvXray", 10, BitConverter.GetBytes((ushort)0));
-                heat += (long)cluster.Kv * cluster.Ma * ExposureSeconds(cluster);
+                AddHeat((long)cluster.Kv * cluster.Ma * ExposureSeconds(cluster));
                 Send(scMsg, from, "EvClusterEnd", 10, ClusterEndPayload(cluster));
             }
             lastScan = scan;
@@ -474,8 +475,18 @@ namespace ZaldaLor.StandIn
         {
             Send(scMsg, null, "EvXray", number, BitConverter.GetBytes((ushort)1));
             Send(scMsg, null, "EvXray", number, BitConverter.GetBytes((ushort)0));
-            heat += (long)kv * ma * seconds;
+            AddHeat((long)kv * ma * seconds);
             Send(scMsg, null, "EvHeatStorage", 19, HeatPayload());
+        }
+
+        /// <summary>
+        /// 先按经过的时间冷却，再加上这次曝光的热量
+        /// </summary>
+        private void AddHeat(long exposure)
+        {
+            DateTime now = DateTime.Now;
+            heat = Math.Max(0, heat - (long)((now - cooled).TotalSeconds * CoolingPerSecond)) + exposure;
+            cooled = now;
         }
 
         /// <summary>
@@ -617,7 +628,7 @@ namespace ZaldaLor.StandIn
             BinaryWriter writer = new BinaryWriter(stream);
             writer.Write((int)heat);
             writer.Write((int)(heat * 100 / HeatCapacity));
-            writer.Write((uint)(heat / 1000));    // 每秒冷却 1000
+            writer.Write((uint)(heat / CoolingPerSecond));
             writer.Write("");
             return stream.ToArray();
         }
