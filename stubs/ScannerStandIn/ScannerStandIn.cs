@@ -496,23 +496,17 @@ namespace ZaldaLor.StandIn
         {
             uint scanType = ScanTypeOf(c.ScanType);
             uint images = Math.Max(1, c.Acquisitions);
+            int width = scanType == 1 ? TopoWidth : SliceSize;
+            int pixels = scanType == 1 ? TopoWidth * TopoRowsPerPacket : SliceSize * SliceSize;
             for (uint n = 1; n <= images; n++)
             {
-                if (scanType == 1)
-                {
-                    SendData(rcImage, ImagePacket(c.PatientId, c.StudyId, c.ScanSeriesId, c.ScanSeriesId, c.ClusterId, scanType, c.Kv, c.Ma,
-                        n, images, TopoWidth * TopoRowsPerPacket, (int)(c.Kv + c.Ma + n), TopoWidth));
-                }
-                else
-                {
-                    SendData(rcImage, ImagePacket(c.PatientId, c.StudyId, c.ScanSeriesId, c.ScanSeriesId, c.ClusterId, scanType, c.Kv, c.Ma,
-                        n, images, SliceSize * SliceSize, (int)(c.Kv + c.Ma + n), SliceSize));
-                }
+                SendData(rcImage, ImagePacket(c.PatientId, c.StudyId, c.ScanSeriesId, c.ScanSeriesId, c.ClusterId, scanType, c.Kv, c.Ma,
+                    n, images, pixels, (int)(c.Kv + c.Ma + n), width));
             }
             if (scanType == 1)
             {
                 SendData(rcImage, ImagePacket(c.PatientId, c.StudyId, c.ScanSeriesId, c.ScanSeriesId, c.ClusterId, scanType, c.Kv, c.Ma,
-                    images, images, 0, 0, TopoWidth));
+                    images, images, 0, 0, width));
             }
         }
 

@@ -49,7 +49,7 @@ namespace ZaldaLor.Tests
         }
 
         [Fact]
-        public void ConnectReportsTheLinkQueriesTheHardwareAndKeepsAliveUntilDisconnect()
+        public void ConnectAndRunKeepAliveUntilDisconnectClosesEveryChannel()
         {
             using (Session s = new Session())
             {
@@ -67,6 +67,7 @@ namespace ZaldaLor.Tests
                 while (status.Next())
                 {
                 }
+                Scans.Eventually(() => s.StandIn.Connected == 0);
             }
         }
 
@@ -274,22 +275,6 @@ namespace ZaldaLor.Tests
 
                 s.Scanner.TermAirScan();
                 Assert.Equal("EndAirScan", terminated.Next());
-            }
-        }
-
-        [Fact]
-        public void RunWorksUntilDisconnectClosesEveryChannel()
-        {
-            using (Session s = new Session())
-            {
-                BlockingCollection<int> lasers = new BlockingCollection<int>();
-                s.Scanner.SubscribeEvLasers(lasers.Add);
-                s.Connect();
-                s.Scanner.RunSetLaser();
-                Assert.Equal(1, lasers.Next());
-
-                s.Disconnect();
-                Scans.Eventually(() => s.StandIn.Connected == 0);
             }
         }
 
