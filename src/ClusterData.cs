@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Text;
 
 namespace ZaldaLor
 {
@@ -74,8 +75,9 @@ namespace ZaldaLor
         /// <summary>
         /// Field order here defines the wire layout and differs from the declaration order. For
         /// example, shotTime is written after tablePosition, and tableVerticalPostion after
-        /// cineRotations. Text fields are space-padded to fixed widths, and every string field must
-        /// be non-null or Length throws.
+        /// cineRotations. Text fields are space-padded to fixed widths, and every string field except
+        /// customerPrivateCluster must be non-null or Length throws. The ID fields and the path are
+        /// written as UTF-8 cut to their byte widths.
         /// </summary>
         public byte[] ToByteArray()
         {
@@ -95,17 +97,17 @@ namespace ZaldaLor
                 patientId = patientId.Substring(0, 64);
             else
                 patientId=patientId.PadRight(64);
-            bw.Write(patientId.ToCharArray(), 0, 64);
+            bw.Write(Encoding.UTF8.GetBytes(patientId), 0, 64);
             if (studyId.Length > 64)
                 studyId = studyId.Substring(0, 64);
             else
                 studyId=studyId.PadRight(64);
-            bw.Write(studyId.ToCharArray(), 0, 64);
+            bw.Write(Encoding.UTF8.GetBytes(studyId), 0, 64);
             if (scanSeriesId.Length > 64)
                 scanSeriesId = scanSeriesId.Substring(0, 64);
             else
                 scanSeriesId=scanSeriesId.PadRight(64);
-            bw.Write(scanSeriesId.ToCharArray(), 0, 64);
+            bw.Write(Encoding.UTF8.GetBytes(scanSeriesId), 0, 64);
             if (clusterId.Length > 4)
                 clusterId.Remove(4);
             else
@@ -131,11 +133,10 @@ namespace ZaldaLor
             bw.Write(topoTableSpeed);
             bw.Write(intershotDelay);
 
-            // This overwrites any caller value with a fixed label, then pads it with spaces to
-            // 8192 characters.
-            customerPrivateCluster = String.Format("customerPrivateCluster");
+            // The caller's path, or spaces when none is set, padded with spaces to 8192 characters.
+            customerPrivateCluster = customerPrivateCluster ?? String.Empty;
             customerPrivateCluster = customerPrivateCluster.PadRight(8192);
-            bw.Write(customerPrivateCluster.ToCharArray(), 0, 8192);
+            bw.Write(Encoding.UTF8.GetBytes(customerPrivateCluster), 0, 8192);
             bw.Write(VAFCountThreshold);
             bw.Write(fullAcquisition);
             bw.Write(gate);

@@ -89,8 +89,9 @@ namespace ZaldaLor
         public int Disconnect()
         {
             int ret = 0;
+            this.timer.Enabled = false;
             ret = this.rCModule.Disconnect();
-            ret = this.sCModule.Disconnect();
+            ret = this.sCModule.Disconnect() != 0 ? -1 : ret;
             return ret;
         }
 
@@ -355,6 +356,7 @@ namespace ZaldaLor
             {
                 Dictionary<long, DataPacket> orderedPackets = dataPackets.OrderBy(o => o.Key)
                     .ToDictionary(p => p.Key, p => p.Value);
+                dataPackets.Clear();
                 using (MemoryStream memoryStream = new MemoryStream())
                 using (BinaryWriter dataWriter = new BinaryWriter(memoryStream, System.Text.Encoding.UTF8))
                 {
@@ -381,7 +383,6 @@ namespace ZaldaLor
                     dataWriter.Close();
                     memoryStream.Close();
                 }
-                dataPackets.Clear();
             }
             else
             {

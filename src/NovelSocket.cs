@@ -218,7 +218,7 @@ namespace ZaldaLor
         /// </summary>
         public void Run()
         {
-            var res = socket.BeginReceive(buffer, 0, bufferLength, SocketFlags.None, new AsyncCallback(CallReceive), this);
+            var res = socket.BeginReceive(buffer, 0, bufferLength, SocketFlags.None, new AsyncCallback(CallReceive), socket);
         }
 
         /// <summary>
@@ -298,7 +298,9 @@ namespace ZaldaLor
         {
             try
             {
-                if (socket == null)
+                // A read posted on a socket that DisConnect has since closed ends here, even when
+                // Connect has made a new socket meanwhile.
+                if (socket == null || asyncResult.AsyncState != socket)
                 {
                     return;
                 }
@@ -334,7 +336,9 @@ namespace ZaldaLor
                 {
                     return;
                 }
+                // DelayRetry posts the next read itself.
                 DelayRetry();
+                return;
             }
             // Blocks this callback thread, retrying every ten seconds, until a reconnect succeeds.
             while (isConnected == false && socket != null)
@@ -355,23 +359,36 @@ namespace ZaldaLor
         private void DelayRetry()
         {
             ReConnect();
-            while (isConnected == false)
+            while (isConnected == false && socket != null)
             {
                 ReConnect();
                 System.Threading.Thread.Sleep(10000);
                 continue;
             }
-            Run();
+            lock (obj)
+            {
+                if (socket != null)
+                {
+                    Run();
+                }
+            }
         }
 
         /// <summary>
         /// Tears down the current socket and opens a new one to the stored address; Connect
-        /// replaces this.socket.
+        /// replaces this.socket. A socket whose last connect failed is not connected, so its
+        /// Shutdown throws and only Close is needed.
         /// </summary>
         private bool ReConnect()
         {
-            this.socket.Shutdown(SocketShutdown.Both);
-            this.socket.Disconnect(true);
+            try
+            {
+                this.socket.Shutdown(SocketShutdown.Both);
+                this.socket.Disconnect(true);
+            }
+            catch (SocketException)
+            {
+            }
             this.isConnected = false;
             this.socket.Close();
             return Connect();

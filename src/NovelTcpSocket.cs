@@ -92,7 +92,7 @@ namespace ZaldaLor
 
             int length = -1;
             try {
-                length = socket.Receive(buffer, size, SocketFlags.Partial);
+                length = socket.Receive(buffer, size, SocketFlags.None);
                 this.connectStatus = socket.Connected;
 
                 Console.WriteLine("Retrieve socket.Connected:{0},{1}",socket.Connected,DateTime.Now.ToString());
@@ -116,7 +116,12 @@ namespace ZaldaLor
         public int Retrieve(ref byte[] buffer, int offset, int size)
         {
 
-            return socket.Receive(buffer, offset, size, SocketFlags.Partial);
+            try {
+                return socket.Receive(buffer, offset, size, SocketFlags.None);
+            }
+            catch (Exception) {
+                return -1;
+            }
         }
 
         /// <summary>

@@ -155,15 +155,15 @@ namespace ZaldaLor
             this._msgSocket.Run();
         }
         /// <summary>
-        /// Only the non-image result is returned; the other two results are overwritten.
+        /// Returns -1 when any of the three polled channels fails to disconnect.
         /// </summary>
         public int Disconnect()
         {
             int retVal = 0;
 
             retVal = msgSocket.Disconnect();
-            retVal = imageSocket.Disconnect();
-            retVal = nonImageSocket.Disconnect();
+            retVal = imageSocket.Disconnect() != 0 ? -1 : retVal;
+            retVal = nonImageSocket.Disconnect() != 0 ? -1 : retVal;
             this._msgSocket.DisConnect();
             this._imageSocket.DisConnect();
             this._noImageSocket.DisConnect();

@@ -4,11 +4,12 @@ namespace ZaldaLor
     using System.Collections.Generic;
     using System.Linq;
     using System.IO;
+    using System.Text;
 
     /// <summary>
-    /// Serializes to a fixed block of 1540 bytes when every char is one UTF-8 byte: 352 + 60 + 512
-    /// + 8 + 32 + 40 + 504 + 88 bytes of ID, numeric, text, flag, phase, reserved and private
-    /// sections.
+    /// Serializes to a fixed block of 1540 bytes when every char but those of the four IDs, which are
+    /// cut to 64 UTF-8 bytes each, is one UTF-8 byte: 352 + 60 + 512 + 8 + 32 + 40 + 504 + 88 bytes
+    /// of ID, numeric, text, flag, phase, reserved and private sections.
     /// </summary>
     [Serializable]
     public class ReconData : ICloneable
@@ -76,9 +77,8 @@ namespace ZaldaLor
             {
                 patientId = patientId.PadRight(64);
             }
-            // BinaryWriter writes chars as UTF-8, so non-ASCII characters take more than one byte
-            // and shift every later field.
-            binaryWriter.Write(patientId.ToCharArray().Take(64).ToArray());
+            // Written as UTF-8 bytes cut to 64, so a non-ASCII character does not shift later fields.
+            binaryWriter.Write(Encoding.UTF8.GetBytes(patientId), 0, 64);
 
             //Study ID
             if (studyId.Length > 64)
@@ -89,7 +89,7 @@ namespace ZaldaLor
             {
                 studyId = studyId.PadRight(64);
             }
-            binaryWriter.Write(studyId.ToCharArray().Take(64).ToArray());
+            binaryWriter.Write(Encoding.UTF8.GetBytes(studyId), 0, 64);
 
             //ScanSeriesID
             if (scanSeriesId.Length > 64)
@@ -100,7 +100,7 @@ namespace ZaldaLor
             {
                 scanSeriesId = scanSeriesId.PadRight(64);
             }
-            binaryWriter.Write(scanSeriesId.ToCharArray().Take(64).ToArray());
+            binaryWriter.Write(Encoding.UTF8.GetBytes(scanSeriesId), 0, 64);
 
             //ClusterID
             if (clusterId.Length > 4)
@@ -125,7 +125,7 @@ namespace ZaldaLor
             {
                 imageSeriesId = imageSeriesId.PadRight(64);
             }
-            binaryWriter.Write(imageSeriesId.ToCharArray().Take(64).ToArray());
+            binaryWriter.Write(Encoding.UTF8.GetBytes(imageSeriesId), 0, 64);
 
             //KernelName
             if (kernelName.Length > 32)

@@ -126,7 +126,7 @@ namespace ZaldaLor
         {
             Int32 nRes = -1;
             nRes = msgSocket.Disconnect();
-            nRes = dataSocket.Disconnect();
+            nRes = dataSocket.Disconnect() != 0 ? -1 : nRes;
             _msgSocket.DisConnect();
             _dataSocket.DisConnect();
             return nRes;

@@ -278,6 +278,7 @@ namespace ZaldaLor
             if (header.packetHeaderLength == header.packetLength)
             {
                 Dictionary<long, DataPacket> sorted = DataPackets_.OrderBy(o => o.Key).ToDictionary(o => o.Key, p => p.Value);
+                DataPackets_.Clear();
                 MemoryStream ms = new MemoryStream();
                 BinaryWriter bw = new BinaryWriter(ms, Encoding.UTF8);
                 foreach (KeyValuePair<long, DataPacket> item in sorted)
@@ -297,7 +298,6 @@ namespace ZaldaLor
                 br.Close();
                 bw.Close();
                 ms.Close();
-                DataPackets_.Clear();
             }
             else
             {

@@ -155,7 +155,12 @@ namespace ZaldaLor
                 size = 0;
                 while (size < totalLength - 8)
                 {
-                    size += rCModule.RetrieveNonimageData(ref pixels, size, pixels.Length - size);
+                    int read = rCModule.RetrieveNonimageData(ref pixels, size, pixels.Length - size);
+                    if (read <= 0)
+                    {
+                        return;
+                    }
+                    size += read;
                 }
                 #region 数据保存
 
@@ -450,7 +455,12 @@ namespace ZaldaLor
                 size = 0;
                 while (size < pixels.Length)
                 {
-                    size += rCModule.RetrieveImageData(ref pixels, size, pixels.Length - size);
+                    int read = rCModule.RetrieveImageData(ref pixels, size, pixels.Length - size);
+                    if (read <= 0)
+                    {
+                        return;
+                    }
+                    size += read;
                     NovelLog.WriteLog(Log4NetLevel.DEBUG, "MelvaVo", GetType().Name, "RCImagePixels->DataLength :{0}", pixels.Length);
                 }
                 #region 数据保存
@@ -529,6 +539,7 @@ namespace ZaldaLor
 
                                 height = heightTotal;
                                 imagePixelData = buffer;
+                                lst.Clear();
                                 #region
                                 if (imagePixelData != null && ShowImageAction != null)
                                 {
@@ -539,7 +550,6 @@ namespace ZaldaLor
                                     Console.WriteLine("TOPOTask imagePixelDataLength：{0}", imagePixelData.Length);
                                     NovelLog.WriteLog(Log4NetLevel.DEBUG, "MelvaVo", GetType().Name, "TOPOTaskRCImagePixels->ShowImageAction:{0}", imagePixelData.Length);
                                     ShowImageAction(novelImage);
-                                    lst.Clear();
                                     SCRCUtilities.SaveImageFile(data, imagePixelData, fileName);
                                     NovelLog.WriteLog(Log4NetLevel.DEBUG, "MelvaVo", GetType().Name, "TOPOTaskRCImagePixels->SaveImageFile:{0}", imagePixelData.Length);
 

@@ -153,7 +153,7 @@ namespace ZaldaLor
 
         public void GetEvHeatStorage(Action<EvHeatStorage> action)
         {
-            this.initTask.GetEvHeatStorageAction += (EvHeatStorage evHeatStorage) =>
+            this.initTask.GetEvHeatStorageAction = (EvHeatStorage evHeatStorage) =>
             {
                 heatStorage = evHeatStorage;
                 action?.Invoke(evHeatStorage);
@@ -172,6 +172,10 @@ namespace ZaldaLor
             int ret = -1;
             laser = LaserState==0? 1 : 0;
            ret = this.scanTask.RunSetLaser(laser);
+            if (ret < 0)
+            {
+                laser = laser == 0 ? 1 : 0;
+            }
             return ret;
         }
 
@@ -278,7 +282,7 @@ namespace ZaldaLor
                     imageData.ImagePixelData = taskDistribution.ImagePixelData;
                     Console.WriteLine("执行完成,PixelDataLength:{0}", imageData.ImagePixelData.Length);
                 }
-                NovelLog.WriteLog(Log4NetLevel.INFO, "MelvaVo", this.GetType().Name, "ShowImageAction-->:{0}", imageData.ImagePixelData.Length);
+                NovelLog.WriteLog(Log4NetLevel.INFO, "MelvaVo", this.GetType().Name, "ShowImageAction-->:{0}", imageData.ImagePixelData?.Length);
                 showImageAction(imageData);
             };
         }

@@ -104,12 +104,12 @@ namespace ZaldaLor.Utilities
             imageHeadr.dataHeaderLength = reader.ReadUInt32();//12
             imageHeadr.version = reader.ReadUInt32();//16
             imageHeadr.objectType = reader.ReadUInt32();//20
-            // ReadChars consumes characters, not bytes, using the reader's encoding (UTF-8 by
-            // default), so the offsets hold only while these fields are single-byte characters.
-            imageHeadr.patientId = reader.ReadChars(64);//84
-            imageHeadr.studyId = reader.ReadChars(64);//148
-            imageHeadr.scanSeriesId = reader.ReadChars(64);//212
-            imageHeadr.imageSeriesId = reader.ReadChars(64);//276
+            // The four IDs are read as 64 bytes each and decoded as UTF-8, so a non-ASCII ID does
+            // not shift the offsets; the other text fields hold them only while single-byte.
+            imageHeadr.patientId = Encoding.UTF8.GetChars(reader.ReadBytes(64));//84
+            imageHeadr.studyId = Encoding.UTF8.GetChars(reader.ReadBytes(64));//148
+            imageHeadr.scanSeriesId = Encoding.UTF8.GetChars(reader.ReadBytes(64));//212
+            imageHeadr.imageSeriesId = Encoding.UTF8.GetChars(reader.ReadBytes(64));//276
             imageHeadr.scanType = reader.ReadUInt32();//280
             imageHeadr.kernelId = reader.ReadChars(32);//312
             imageHeadr.fOV = reader.ReadUInt32();//316
@@ -240,10 +240,10 @@ namespace ZaldaLor.Utilities
             imageHeadr.dataHeaderLength = reader.ReadUInt32();//12
             imageHeadr.version = reader.ReadUInt32();//16
             imageHeadr.objectType = reader.ReadUInt32();//20
-            imageHeadr.patientId = reader.ReadChars(64);//84
-            imageHeadr.studyId = reader.ReadChars(64);//148
-            imageHeadr.scanSeriesId = reader.ReadChars(64);//212
-            imageHeadr.imageSeriesId = reader.ReadChars(64);//276
+            imageHeadr.patientId = Encoding.UTF8.GetChars(reader.ReadBytes(64));//84
+            imageHeadr.studyId = Encoding.UTF8.GetChars(reader.ReadBytes(64));//148
+            imageHeadr.scanSeriesId = Encoding.UTF8.GetChars(reader.ReadBytes(64));//212
+            imageHeadr.imageSeriesId = Encoding.UTF8.GetChars(reader.ReadBytes(64));//276
             imageHeadr.scanType = reader.ReadUInt32();//280
             imageHeadr.kernelId = reader.ReadChars(32);//312
             imageHeadr.fOV = reader.ReadUInt32();//316
@@ -365,10 +365,10 @@ namespace ZaldaLor.Utilities
             imageHeadr.dataHeaderLength = reader.ReadUInt32();//12
             imageHeadr.version = reader.ReadUInt32();//16
             imageHeadr.objectType = reader.ReadUInt32();//20
-            imageHeadr.patientId = reader.ReadChars(64);//84
-            imageHeadr.studyId = reader.ReadChars(64);//148
-            imageHeadr.scanSeriesId = reader.ReadChars(64);//212
-            imageHeadr.imageSeriesId = reader.ReadChars(64);//276
+            imageHeadr.patientId = Encoding.UTF8.GetChars(reader.ReadBytes(64));//84
+            imageHeadr.studyId = Encoding.UTF8.GetChars(reader.ReadBytes(64));//148
+            imageHeadr.scanSeriesId = Encoding.UTF8.GetChars(reader.ReadBytes(64));//212
+            imageHeadr.imageSeriesId = Encoding.UTF8.GetChars(reader.ReadBytes(64));//276
             imageHeadr.scanType = reader.ReadUInt32();//280
             imageHeadr.kernelId = reader.ReadChars(32);//312
             imageHeadr.fOV = reader.ReadUInt32();//316
@@ -542,6 +542,7 @@ namespace ZaldaLor.Utilities
                 int intTimeout = 300;
 
                 PingReply objPinReply = objPingSender.Send(strIpOrDName, intTimeout, buffer, objPinOptions);
+                objPingSender.Dispose();
                 string strInfo = objPinReply.Status.ToString();
                 // Any status other than Success returns false, including TimedOut and
                 // DestinationHostUnreachable.

@@ -131,6 +131,24 @@ namespace ZaldaLor.StandIn
         }
 
         /// <summary>
+        /// RC 的图像与非图像通道在送出半个包后断开
+        /// </summary>
+        public void DropRcData()
+        {
+            byte[] image = ImagePacket("", "", "", "", "", 2, 0, 0, 1, 1, SliceSize * SliceSize, 0, SliceSize);
+            byte[] report = Encoding.UTF8.GetBytes(Report());
+            foreach (var half in new[] { Tuple.Create(rcImage, image), Tuple.Create(rcNonimage, BitConverter.GetBytes((long)report.Length + 8).Concat(report).ToArray()) })
+            {
+                SendData(half.Item1, half.Item2.Take(half.Item2.Length / 2).ToArray());
+                lock (half.Item1.Connections)
+                {
+                    half.Item1.Connections.ForEach(c => c.Close());
+                    half.Item1.Connections.Clear();
+                }
+            }
+        }
+
+        /// <summary>
         /// 等到收到第 nth 条 command，最多 timeoutMs 毫秒；超时返回 null
         /// </summary>
         public Received WaitFor(string command, int nth = 1, int timeoutMs = 5000)
@@ -677,16 +695,16 @@ namespace ZaldaLor.StandIn
         }
 
         /// <summary>
-        /// 单字节 ASCII，用空格补足宽度
+        /// UTF-8，用空格补足宽度，截到 width 字节
         /// </summary>
         private static byte[] Chars(string text, int width)
         {
-            return Encoding.ASCII.GetBytes(text.PadRight(width).Substring(0, width));
+            return Encoding.UTF8.GetBytes(text.PadRight(width)).Take(width).ToArray();
         }
 
         private static string Text(byte[] block, int offset, int width)
         {
-            return Encoding.ASCII.GetString(block, offset, width);
+            return Encoding.UTF8.GetString(block, offset, width);
         }
 
         /// <summary>

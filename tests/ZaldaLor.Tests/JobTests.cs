@@ -4,6 +4,7 @@ using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using Xunit;
 using ZaldaLor;
 using ZaldaLor.StandIn;
@@ -202,8 +203,12 @@ namespace ZaldaLor.Tests
                 s.Scanner.SubscribeTerminatedResult(h => terminated.Add(h.CommandName.Trim()));
                 s.Connect();
 
-                s.Scanner.Confirm(2, 1, new ArrayList { Scans.Cluster("topo", 100f, 0f, 3), Scans.Cluster("axial", 150f, 360f, 2) },
-                    new ArrayList { Scans.Recon(1, 2) });
+                ClusterData topo = Scans.Cluster("topo", 100f, 0f, 3);
+                topo.patientId = "张三";
+                topo.customerPrivateCluster = @"D:\共享\SER0001";
+                s.Scanner.Confirm(2, 1, new ArrayList { topo, Scans.Cluster("axial", 150f, 360f, 2) }, new ArrayList { Scans.Recon(1, 2) });
+                // 簇块从 8 字节的两个计数之后开始，路径在块内第 276 字节起
+                Assert.Equal(@"D:\共享\SER0001", Encoding.UTF8.GetString(s.StandIn.WaitFor("RunScan").Payload, 8 + 276, 8192).Trim());
                 Assert.Equal(100f, moves.Next());
                 Assert.Equal(100f, moves.Next());
                 s.Scanner.Move();
@@ -231,17 +236,31 @@ namespace ZaldaLor.Tests
             using (Session s = new Session())
             {
                 BlockingCollection<string> images = new BlockingCollection<string>();
-                s.Scanner.ShowImageAction(i => images.Add(i.Width + "x" + i.Height + " " + new string(i.ImageHeader.imageSeriesId).Trim()));
+                s.Scanner.ShowImageAction(i => images.Add(i.Width + "x" + i.Height + " " + new string(i.ImageHeader.patientId).Trim()
+                    + " " + new string(i.ImageHeader.imageSeriesId).Trim()));
                 s.Connect();
                 int saved = Reports().Length;
 
-                s.Scanner.RunPostRecon(2, new ArrayList { Scans.Recon(1, 2), Scans.Recon(3, 3) });
-                Assert.Equal("512x512 IMG1", images.Next());
-                Assert.Equal("512x512 IMG1", images.Next());
-                Assert.Equal("512x512 IMG3", images.Next());
+                ReconData named = Scans.Recon(3, 3);
+                named.patientId = "张三";
+                s.Scanner.RunPostRecon(2, new ArrayList { Scans.Recon(1, 2), named });
+                Assert.Equal("512x512 P0001 IMG1", images.Next());
+                Assert.Equal("512x512 P0001 IMG1", images.Next());
+                Assert.Equal("512x512 张三 IMG3", images.Next());
 
                 Assert.NotNull(s.StandIn.WaitFor("EvImagesReadyAck"));
                 Assert.NotNull(s.StandIn.WaitFor("EvUiGetObjReady"));
+                Scans.Eventually(() => Reports().Length > saved);
+
+                // 图像与报告通道在包中途断开：重连之后照常送到
+                s.StandIn.DropRcData();
+                Scans.Eventually(() => s.StandIn.Connected == 8);
+                s.Disconnect();
+                s.Connect();
+                saved = Reports().Length;
+                s.Scanner.RunPostRecon(1, new ArrayList { Scans.Recon(4, 4) });
+                Assert.Equal("512x512 P0001 IMG4", images.Next());
+                Assert.NotNull(s.StandIn.WaitFor("EvUiGetObjReady", 2));
                 Scans.Eventually(() => Reports().Length > saved);
             }
         }
