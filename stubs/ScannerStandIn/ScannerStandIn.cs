@@ -136,8 +136,7 @@ namespace ZaldaLor.StandIn
         public void DropRcData()
         {
             byte[] image = ImagePacket("", "", "", "", "", 2, 0, 0, 1, 1, SliceSize * SliceSize, 0, SliceSize);
-            byte[] report = Encoding.UTF8.GetBytes(Report());
-            foreach (var half in new[] { Tuple.Create(rcImage, image), Tuple.Create(rcNonimage, BitConverter.GetBytes((long)report.Length + 8).Concat(report).ToArray()) })
+            foreach (var half in new[] { Tuple.Create(rcImage, image), Tuple.Create(rcNonimage, ReportPacket()) })
             {
                 SendData(half.Item1, half.Item2.Take(half.Item2.Length / 2).ToArray());
                 lock (half.Item1.Connections)
@@ -395,8 +394,7 @@ namespace ZaldaLor.StandIn
                     Send(rcMsg, from, "EvDownloadObjs", 2, null);
                     break;
                 case "EvUiGetObjReady":
-                    byte[] report = Encoding.UTF8.GetBytes(Report());
-                    SendData(rcNonimage, BitConverter.GetBytes((long)report.Length + 8).Concat(report).ToArray());
+                    SendData(rcNonimage, ReportPacket());
                     break;
             }
         }
@@ -673,6 +671,15 @@ namespace ZaldaLor.StandIn
             writer.Write((ushort)HzMax);         // tableTranslate
             writer.Write(new byte[12]);
             return stream.ToArray();
+        }
+
+        /// <summary>
+        /// 报告包：Int64 总长，然后 UTF-8 文本
+        /// </summary>
+        private byte[] ReportPacket()
+        {
+            byte[] report = Encoding.UTF8.GetBytes(Report());
+            return BitConverter.GetBytes((long)report.Length + 8).Concat(report).ToArray();
         }
 
         private string Report()
