@@ -20,7 +20,7 @@ namespace ZaldaLor
             // Declared payload size. Nothing here serializes the fields, so this value is not
             // checked against them.
             this.Header.DataSize = 268;
-            this.Header.MessageNumber = 19;
+            this.Header.MessageNumber = TaskID.EvHeatStorage;
         }
     }
 }

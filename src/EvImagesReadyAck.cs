@@ -15,7 +15,7 @@ namespace ZaldaLor
             this.Header.CommandName = "EvImagesReadyAck";
             // Must match the 4-byte sendImages written after the header.
             this.Header.DataSize = 4;
-            this.Header.MessageNumber = 11;
+            this.Header.MessageNumber = TaskID.EvImagesReadyAck;
         }
 
         /// <summary>

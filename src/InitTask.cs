@@ -137,7 +137,7 @@ namespace ZaldaLor
         {
             MessageHeader query = new MessageHeader();
             query.CommandName = "RunQueryHw";
-            query.MessageNumber = 1;
+            query.MessageNumber = TaskID.QueryHw;
             byte[] query_buffer = query.ToByteArray();
             this.sCModule.SendMsg(ref query_buffer);
         }

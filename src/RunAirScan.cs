@@ -26,7 +26,7 @@ namespace ZaldaLor
         public RunAirScan()
         {
             header.CommandName = "RunAirScan";
-            header.MessageNumber = Convert.ToUInt32(TaskID.AirCalibration);
+            header.MessageNumber = TaskID.AirCalibration;
         }
 
         public byte[] ToByteArray()

@@ -17,7 +17,7 @@ namespace ZaldaLor
         public RunPostRecon()
         {
             messageHeader.CommandName = "RunPostRecon";
-            messageHeader.MessageNumber = Convert.ToUInt32(TaskID.PostRecon);
+            messageHeader.MessageNumber = TaskID.PostRecon;
             // This equals one ReconData block, so it matches only when numberRecons is 1 and there
             // is one entry in reconDatas.
             messageHeader.DataSize = 1540;

@@ -17,7 +17,7 @@ namespace ZaldaLor
         {
             header.CommandName = "RunRot";
             header.DataSize = 4;
-            header.MessageNumber = Convert.ToUInt32(TaskID.RunRot);
+            header.MessageNumber = TaskID.RunRot;
 
         }
 

@@ -22,7 +22,7 @@ namespace ZaldaLor
 
             Header.CommandName = "RunScGetObject";
             Header.DataSize = 8;
-            Header.MessageNumber = Convert.ToUInt32(TaskID.ScGetObject);
+            Header.MessageNumber = TaskID.ScGetObject;
         }
 
         public byte[] ToByteArray()

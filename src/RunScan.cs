@@ -23,7 +23,7 @@ namespace ZaldaLor
             // This is a fixed size; the counts written below are not checked against the lengths
             // of the lists.
             this.Header.DataSize = 14006;
-            this.Header.MessageNumber = Convert.ToUInt32(TaskID.Scan);
+            this.Header.MessageNumber = TaskID.Scan;
         }
         public byte[] ToByteArray()
         {

@@ -15,7 +15,7 @@ namespace ZaldaLor
         public RunSetLasers()
         {
             header.CommandName = "RunSetLasers";
-            header.MessageNumber = Convert.ToUInt32(TaskID.Movable);
+            header.MessageNumber = TaskID.Movable;
             header.DataSize = 4;
         }
 

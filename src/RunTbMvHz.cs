@@ -17,7 +17,7 @@ namespace ZaldaLor
         {
             this.Header.CommandName = "RunTbMvHz";
             this.Header.DataSize = 4;
-            this.Header.MessageNumber = Convert.ToUInt32(TaskID.Movable);
+            this.Header.MessageNumber = TaskID.Movable;
 
         }
 

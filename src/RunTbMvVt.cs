@@ -16,7 +16,7 @@ namespace ZaldaLor
         public RunTbMvVt()
         {
             header.CommandName = "RunTbMvVt";
-            header.MessageNumber = Convert.ToUInt32(TaskID.Movable);
+            header.MessageNumber = TaskID.Movable;
             header.DataSize = 36;
         }
 

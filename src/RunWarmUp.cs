@@ -20,7 +20,7 @@ namespace ZaldaLor
         {
             Header.CommandName = "RunWarmup";
             Header.DataSize = 24;
-            Header.MessageNumber = Convert.ToUInt32(TaskID.Warmup);
+            Header.MessageNumber = TaskID.Warmup;
         }
 
         public byte[] ToByteArray()

@@ -136,7 +136,7 @@ namespace ZaldaLor
 
             if (header.CommandName.Trim().CompareTo("EndScan") == 0)
             {
-                this.SendMessageHeader("EvTopoAccepted", 12);
+                this.SendMessageHeader("EvTopoAccepted", TaskID.EvTopoAccepted);
             }
 
             if (header.CommandName.Trim().CompareTo("EvWarmupReady") == 0)
@@ -351,14 +351,14 @@ namespace ZaldaLor
         {
 
             int nRes = -1;
-            nRes = this.SendMessageHeader("StartWarmup", 16);
+            nRes = this.SendMessageHeader("StartWarmup", TaskID.Warmup);
             return nRes;
         }
 
         internal int TermWarmup()
         {
             int nRes = -1;
-            nRes = this.SendMessageHeader("TermWarmup", 16);
+            nRes = this.SendMessageHeader("TermWarmup", TaskID.Warmup);
             return nRes;
         }
         /// <summary>
@@ -436,7 +436,7 @@ namespace ZaldaLor
          */
         internal int StopMove()
         {
-            return SendMessageHeader("TermTbMvHz", 13);
+            return SendMessageHeader("TermTbMvHz", TaskID.Movable);
         }
 
         /*
@@ -444,7 +444,7 @@ namespace ZaldaLor
      */
         internal int StopMoveVt()
         {
-            return SendMessageHeader("TermTbMvVt", 13);
+            return SendMessageHeader("TermTbMvVt", TaskID.Movable);
         }
 
         /*
@@ -452,7 +452,7 @@ namespace ZaldaLor
          */
         internal int StartScan()
         {
-            return SendMessageHeader("StartScScan", 10);
+            return SendMessageHeader("StartScScan", TaskID.Scan);
         }
 
         /*
@@ -475,7 +475,7 @@ namespace ZaldaLor
         {
             Console.WriteLine("TermScan");
             int nRes = -1;
-            nRes = this.SendMessageHeader("TermScan", 10);
+            nRes = this.SendMessageHeader("TermScan", TaskID.Scan);
             return nRes;
         }
 
@@ -501,7 +501,7 @@ namespace ZaldaLor
          */
         internal int StopPostRecon()
         {
-            return SendMessageHeader("TermPostRecon", 14);
+            return SendMessageHeader("TermPostRecon", TaskID.PostRecon);
         }
 
         //启动RunairScan
@@ -536,14 +536,14 @@ namespace ZaldaLor
         internal int StartScAirScan()
         {
             int nRes = -1;
-            nRes = this.SendMessageHeader("StartScAirScan", 22);
+            nRes = this.SendMessageHeader("StartScAirScan", TaskID.AirCalibration);
             return nRes;
         }
 
         internal int TermAirScan()
         {
             int nRes = -1;
-            nRes = this.SendMessageHeader("TermAirScan", 22);
+            nRes = this.SendMessageHeader("TermAirScan", TaskID.AirCalibration);
             return nRes;
         }
 

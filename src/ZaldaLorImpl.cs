@@ -32,20 +32,20 @@ namespace ZaldaLor
 
 
 
-            this.taskDistribution.rCMsgCap[0x0000] = new TaskDistribution.RetrieveMessage(this.initTask.RetrieveRCMessage);
-            this.taskDistribution.rCMsgCap[0x0002] = new TaskDistribution.RetrieveMessage(this.initTask.RetrieveRCMessage);
-            this.taskDistribution.sCMsgCap[0x0000] = new TaskDistribution.RetrieveMessage(this.initTask.RetrieveSCMessage);
-            this.taskDistribution.sCMsgCap[0x0001] = new TaskDistribution.RetrieveMessage(this.initTask.RetrieveSCMessage);
-            this.taskDistribution.sCMsgCap[0x0002] = new TaskDistribution.RetrieveMessage(this.initTask.RetrieveSCMessage);
-            this.taskDistribution.sCMsgCap[0x0013] = new TaskDistribution.RetrieveMessage(this.initTask.RetrieveSCMessage);
+            this.taskDistribution.rCMsgCap[TaskID.KeepAlive] = new TaskDistribution.RetrieveMessage(this.initTask.RetrieveRCMessage);
+            this.taskDistribution.rCMsgCap[TaskID.ScGetObject] = new TaskDistribution.RetrieveMessage(this.initTask.RetrieveRCMessage);
+            this.taskDistribution.sCMsgCap[TaskID.KeepAlive] = new TaskDistribution.RetrieveMessage(this.initTask.RetrieveSCMessage);
+            this.taskDistribution.sCMsgCap[TaskID.QueryHw] = new TaskDistribution.RetrieveMessage(this.initTask.RetrieveSCMessage);
+            this.taskDistribution.sCMsgCap[TaskID.ScGetObject] = new TaskDistribution.RetrieveMessage(this.initTask.RetrieveSCMessage);
+            this.taskDistribution.sCMsgCap[TaskID.EvHeatStorage] = new TaskDistribution.RetrieveMessage(this.initTask.RetrieveSCMessage);
 
-            this.taskDistribution.rCImageCap[0x000A] = new TaskDistribution.RetrievePacket(this.scanTask.RetrieveRCImagePacket);
-            this.taskDistribution.rCMsgCap[0x000A] = new TaskDistribution.RetrieveMessage(this.scanTask.RetrieveRCMessage);
-            this.taskDistribution.sCMsgCap[0x000A] = new TaskDistribution.RetrieveMessage(this.scanTask.RetrieveSCMessage);
-            this.taskDistribution.sCMsgCap[0x000E] = new TaskDistribution.RetrieveMessage(this.scanTask.RetrieveSCMessage);
-            this.taskDistribution.sCMsgCap[0x000D] = new TaskDistribution.RetrieveMessage(this.scanTask.RetrieveSCMessage);
-            this.taskDistribution.sCMsgCap[0x0010] = new TaskDistribution.RetrieveMessage(this.scanTask.RetrieveSCMessage);
-            this.taskDistribution.sCMsgCap[0x0016] = new TaskDistribution.RetrieveMessage(scanTask.RetrieveSCMessage);
+            this.taskDistribution.rCImageCap[TaskID.Scan] = new TaskDistribution.RetrievePacket(this.scanTask.RetrieveRCImagePacket);
+            this.taskDistribution.rCMsgCap[TaskID.Scan] = new TaskDistribution.RetrieveMessage(this.scanTask.RetrieveRCMessage);
+            this.taskDistribution.sCMsgCap[TaskID.Scan] = new TaskDistribution.RetrieveMessage(this.scanTask.RetrieveSCMessage);
+            this.taskDistribution.sCMsgCap[TaskID.PostRecon] = new TaskDistribution.RetrieveMessage(this.scanTask.RetrieveSCMessage);
+            this.taskDistribution.sCMsgCap[TaskID.Movable] = new TaskDistribution.RetrieveMessage(this.scanTask.RetrieveSCMessage);
+            this.taskDistribution.sCMsgCap[TaskID.Warmup] = new TaskDistribution.RetrieveMessage(this.scanTask.RetrieveSCMessage);
+            this.taskDistribution.sCMsgCap[TaskID.AirCalibration] = new TaskDistribution.RetrieveMessage(scanTask.RetrieveSCMessage);
           
          
         }
