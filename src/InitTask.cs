@@ -208,13 +208,9 @@ namespace ZaldaLor
                 MemoryStream memoryStream = new MemoryStream(buffer);
                 BinaryReader binaryReader = new BinaryReader(memoryStream);
 
-                int emergencyStopStatus = binaryReader.ReadInt32();
-                int ackRequired = binaryReader.ReadInt32();
-                string unused = binaryReader.ReadString();
-
-                evEStop.emergencyStopStatus = emergencyStopStatus;
-                evEStop.ackRequired = ackRequired;
-                evEStop.unused = unused;
+                evEStop.emergencyStopStatus = binaryReader.ReadInt32();
+                evEStop.ackRequired = binaryReader.ReadInt32();
+                evEStop.unused = binaryReader.ReadString();
 
                 if (evEStop.ackRequired.Equals(1))
                 {
@@ -441,7 +437,7 @@ namespace ZaldaLor
             this.Datestamp = Encoding.UTF8.GetString(reader.ReadBytes(8));
             this.DataSize = reader.ReadUInt32();
             this.MessageNumber = reader.ReadUInt32();
-            char[] reserver = reader.ReadChars(8);
+            reader.ReadChars(8);
             this.ScannerModel = Encoding.UTF8.GetString(reader.ReadBytes(8));
         }
 

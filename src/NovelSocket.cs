@@ -218,7 +218,7 @@ namespace ZaldaLor
         /// </summary>
         public void Run()
         {
-            var res = socket.BeginReceive(buffer, 0, bufferLength, SocketFlags.None, new AsyncCallback(CallReceive), socket);
+            socket.BeginReceive(buffer, 0, bufferLength, SocketFlags.None, new AsyncCallback(CallReceive), socket);
         }
 
         /// <summary>
@@ -227,9 +227,8 @@ namespace ZaldaLor
         /// </summary>
         private bool IsConnected()
         {
-            bool blockingState = true;
+            bool blockingState = socket.Blocking;
             bool connected = true;
-            blockingState = socket.Blocking;
             try
             {
 

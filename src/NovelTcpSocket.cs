@@ -63,7 +63,6 @@ namespace ZaldaLor
                 try {
                     this.connectStatus = socket.Connected;
                     length = socket.Send(buffer, SocketFlags.None);
-                    string tmpStr = Encoding.UTF8.GetString(buffer);
                 }
                 catch (Exception ex)
                 {

@@ -100,9 +100,7 @@ namespace ZaldaLor
         /// </summary>
         public int Connect(string ip, UInt16 msgPort, UInt16 nonImagePort, UInt16 imagePort)
         {
-            int retVal = 0;
-
-            retVal = nonImageSocket.Connect(ip, nonImagePort);
+            int retVal = nonImageSocket.Connect(ip, nonImagePort);
             // NovelTcpSocket.Connect returns 0 only while the connect is still pending, so 0 here
             // does not mean the link is up.
             if(retVal == 0) //  successed
@@ -159,9 +157,7 @@ namespace ZaldaLor
         /// </summary>
         public int Disconnect()
         {
-            int retVal = 0;
-
-            retVal = msgSocket.Disconnect();
+            int retVal = msgSocket.Disconnect();
             retVal = imageSocket.Disconnect() != 0 ? -1 : retVal;
             retVal = nonImageSocket.Disconnect() != 0 ? -1 : retVal;
             this._msgSocket.DisConnect();

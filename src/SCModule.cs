@@ -109,9 +109,7 @@ namespace ZaldaLor
 
         public Int32 _Connect(string ip, UInt16 msgPort, UInt16 dataPort)
         {
-            Int32 nRes = -1;
-
-            nRes = Convert.ToInt32(_msgSocket.Connect(ip, msgPort));
+            Int32 nRes = Convert.ToInt32(_msgSocket.Connect(ip, msgPort));
             if (nRes == 1)
             {
                 nRes = Convert.ToInt32(_dataSocket.Connect(ip, dataPort));
@@ -124,8 +122,7 @@ namespace ZaldaLor
         /// <returns></returns>
         public Int32 Disconnect()
         {
-            Int32 nRes = -1;
-            nRes = msgSocket.Disconnect();
+            Int32 nRes = msgSocket.Disconnect();
             nRes = dataSocket.Disconnect() != 0 ? -1 : nRes;
             _msgSocket.DisConnect();
             _dataSocket.DisConnect();

@@ -100,7 +100,7 @@ namespace ZaldaLor
             if (header.CommandName.Trim().CompareTo("EvSetHzScanPos") == 0)
             {
                 BinaryReader br = new BinaryReader(new MemoryStream(buffer));
-                float position = (float)br.ReadSingle();
+                float position = br.ReadSingle();
                 EvSetHzPos_ = position;
                 if (startMoveNotify_ != null)
                 {
@@ -130,7 +130,7 @@ namespace ZaldaLor
 
             if (header.CommandName.Trim().CompareTo("EvClusterEnd") == 0)
             {
-                EvClusterEnd evClusterEnd = EvClusterEnd.ConvertToEvClusterEnd(buffer);
+                EvClusterEnd.ConvertToEvClusterEnd(buffer);
                 Console.WriteLine("EvClusterEnd");
             }
 
@@ -258,15 +258,13 @@ namespace ZaldaLor
         /// <returns></returns>
         public Int32 RunScan(Int32 NumberOfClusters, int numProspectiveRecons, ArrayList Clusters, ArrayList Recons)
         {
-            Int32 nRes = 0;
             RunScan runScan = new RunScan();
             runScan.NumberOfClusters = NumberOfClusters;
             runScan.numProspectiveRecons = numProspectiveRecons;
             runScan.ClusterDatas = Clusters;
             runScan.ReconData = Recons;
             byte[] buffer = runScan.ToByteArray();
-            nRes = this.SCModule_.SendMsg(ref buffer);
-            return nRes;
+            return this.SCModule_.SendMsg(ref buffer);
         }
         /// <summary>
         /// 重建图像接收处理
@@ -339,27 +337,21 @@ namespace ZaldaLor
         internal int RunWarmup()
         {
 
-            int nRes = -1;
             RunWarmUp warmup = new RunWarmUp();
             warmup.warmupType = "COLD  ";
             byte[] buffer = warmup.ToByteArray();
-            nRes = this.SCModule_.SendMsg(ref buffer);
-            return nRes;
+            return this.SCModule_.SendMsg(ref buffer);
         }
 
         internal int StartWarmup()
         {
 
-            int nRes = -1;
-            nRes = this.SendMessageHeader("StartWarmup", TaskID.Warmup);
-            return nRes;
+            return this.SendMessageHeader("StartWarmup", TaskID.Warmup);
         }
 
         internal int TermWarmup()
         {
-            int nRes = -1;
-            nRes = this.SendMessageHeader("TermWarmup", TaskID.Warmup);
-            return nRes;
+            return this.SendMessageHeader("TermWarmup", TaskID.Warmup);
         }
         /// <summary>
         /// 急停确认
@@ -367,8 +359,7 @@ namespace ZaldaLor
         /// <returns></returns>
         internal int ConfirmEvEmergencyAck()
         {
-            int nRes = -1;
-            nRes = this.SendMessageHeader("EvEmergencyAck", 1);
+            int nRes = this.SendMessageHeader("EvEmergencyAck", 1);
             Debug.WriteLine("ConfirmEmergencyStop");
             return nRes;
         }
@@ -379,12 +370,11 @@ namespace ZaldaLor
         /// <returns></returns>
         internal int MoveHz()
         {
-            int nRes = 0;
             RunTbMvHz BeginTbMvHzMessage = new RunTbMvHz();
             BeginTbMvHzMessage.AbsolutePosition = this.EvSetHzPos_;
 
             byte[] buffer = BeginTbMvHzMessage.ToByteArray();
-            nRes = this.SCModule_.SendMsg(ref buffer);
+            int nRes = this.SCModule_.SendMsg(ref buffer);
             Console.WriteLine("TableMove:{0}", nRes);
             return nRes;
         }
@@ -397,12 +387,11 @@ namespace ZaldaLor
         /// <returns></returns>
         internal int TableFixedPositionHz(float position)
         {
-            int nRes = -1;
             RunTbMvHz tbMvHZ = new RunTbMvHz();
             tbMvHZ.AbsolutePosition = position;
 
             byte[] buffer = tbMvHZ.ToByteArray();
-            nRes = this.SCModule_.SendMsg(ref buffer);
+            int nRes = this.SCModule_.SendMsg(ref buffer);
             Console.WriteLine("TableMoveHz:{0}", nRes);
             return nRes;
         }
@@ -414,12 +403,11 @@ namespace ZaldaLor
         /// <returns></returns>
         internal int TableFixedPositionVt(int position)
         {
-            int nRes = -1;
             RunTbMvVt tbMvVt = new RunTbMvVt();
             tbMvVt.absolutePosition = position;
 
             byte[] buffer = tbMvVt.ToByteArray();
-            nRes = this.SCModule_.SendMsg(ref buffer);
+            int nRes = this.SCModule_.SendMsg(ref buffer);
             Console.WriteLine("TableMoveVt:{0}", nRes);
             return nRes;
         }
@@ -460,12 +448,10 @@ namespace ZaldaLor
          */
         internal int StopRotation()
         {
-            Int32 nRes = -1;
             RunRot runRot = new RunRot();
             runRot.TargetSpeed = 0;
             byte[] buffer = runRot.ToByteArray();
-            nRes = this.SCModule_.SendMsg(ref buffer);
-            return nRes;
+            return this.SCModule_.SendMsg(ref buffer);
         }
 
         /*
@@ -474,9 +460,7 @@ namespace ZaldaLor
         internal int StopScan()
         {
             Console.WriteLine("TermScan");
-            int nRes = -1;
-            nRes = this.SendMessageHeader("TermScan", TaskID.Scan);
-            return nRes;
+            return this.SendMessageHeader("TermScan", TaskID.Scan);
         }
 
         /* 闲散扫描
@@ -485,13 +469,12 @@ namespace ZaldaLor
         */
         internal int RunPostRecon(int numRecons, ArrayList reconData)
         {
-            Int32 nRes = -1;
             RunPostRecon runPostRecon = new RunPostRecon();
             runPostRecon.numberRecons = numRecons;
             runPostRecon.reconDatas = reconData;
 
             byte[] buffer = runPostRecon.ToByteArray();
-            nRes = this.SCModule_.SendMsg(ref buffer);
+            Int32 nRes = this.SCModule_.SendMsg(ref buffer);
             Console.WriteLine("RunPostRecon:{0}", nRes);
             return nRes;
         }
@@ -507,15 +490,13 @@ namespace ZaldaLor
         //启动RunairScan
         internal int RunAirScan(int numberOfAirScans, int deltaV, ArrayList scanData)
         {
-            int nRes = -1;
             RunAirScan runAirScan = new RunAirScan();
             runAirScan.numberOfAirScans = numberOfAirScans;
             runAirScan.deltaV = deltaV;
             runAirScan.airScanData = scanData;
             runAirScan.header.DataSize = (uint)numberOfAirScans * runAirScan.dataSize + 40;
             byte[] buffer = runAirScan.ToByteArray();
-            nRes = this.SCModule_.SendMsg(ref buffer);
-            return nRes;
+            return this.SCModule_.SendMsg(ref buffer);
         }
 
         internal void SetStartScAirScanNotify(StartScAirScanNotify scAirScan)
@@ -535,16 +516,12 @@ namespace ZaldaLor
 
         internal int StartScAirScan()
         {
-            int nRes = -1;
-            nRes = this.SendMessageHeader("StartScAirScan", TaskID.AirCalibration);
-            return nRes;
+            return this.SendMessageHeader("StartScAirScan", TaskID.AirCalibration);
         }
 
         internal int TermAirScan()
         {
-            int nRes = -1;
-            nRes = this.SendMessageHeader("TermAirScan", TaskID.AirCalibration);
-            return nRes;
+            return this.SendMessageHeader("TermAirScan", TaskID.AirCalibration);
         }
 
         public void OnEvVtTbMvPositonAction(Action<float> action)
@@ -554,12 +531,10 @@ namespace ZaldaLor
 
         public int RunSetLaser(int state)
         {
-            int nRes = -1;
             RunSetLasers runSetLasers = new RunSetLasers();
             runSetLasers.laserState = state;
             byte[] buffer = runSetLasers.ToByteArray();
-            nRes = this.SCModule_.SendMsg(ref buffer);
-            return nRes;
+            return this.SCModule_.SendMsg(ref buffer);
         }
 
         /// <summary>

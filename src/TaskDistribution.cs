@@ -71,8 +71,7 @@ namespace ZaldaLor
                     sCModule.RetrieveMsg(ref messageData, (int)(header.DataSize));//确保数据区已被完整接收
 
                 }
-                var isMsgType = sCMsgCap.ContainsKey(header.MessageNumber);
-                if (isMsgType)
+                if (sCMsgCap.ContainsKey(header.MessageNumber))
                 {
                     sCMsgCap[header.MessageNumber](header, messageData);
                 }
@@ -100,8 +99,7 @@ namespace ZaldaLor
 
                 }
                 Console.WriteLine("SCMsg接收后：" + DateTime.Now.ToString("hh:mm:ss:fff"));
-                var isMsgType = sCNonimageCap.ContainsKey(header.transferTaskId);
-                if (isMsgType)
+                if (sCNonimageCap.ContainsKey(header.transferTaskId))
                 {
                     sCNonimageCap[header.transferTaskId](header, messageData);
                 }
@@ -125,8 +123,7 @@ namespace ZaldaLor
                     rCModule.RetrieveMsg(ref messageData, (int)(header.DataSize));//确保数据区已被完整接收
 
                 }
-                var isMsgType = rCMsgCap.ContainsKey(header.MessageNumber);
-                if (isMsgType)
+                if (rCMsgCap.ContainsKey(header.MessageNumber))
                 {
                     rCMsgCap[header.MessageNumber](header, messageData);
                 }

@@ -169,9 +169,8 @@ namespace ZaldaLor
 
         public int RunSetLaser()
         {
-            int ret = -1;
             laser = LaserState==0? 1 : 0;
-           ret = this.scanTask.RunSetLaser(laser);
+            int ret = this.scanTask.RunSetLaser(laser);
             if (ret < 0)
             {
                 laser = laser == 0 ? 1 : 0;
@@ -229,9 +228,8 @@ namespace ZaldaLor
             int ret = -1;
             if (scanData != null && scanData.Count > 0)
             {
-                int countArray = scanData.Count;
-                int startIndex = 0;
-                ret = this.scanTask.RunAirScan(countArray, startIndex, scanData);
+                int deltaV = 0;
+                ret = this.scanTask.RunAirScan(scanData.Count, deltaV, scanData);
             }
             return ret;
         }

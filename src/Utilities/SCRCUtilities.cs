@@ -151,7 +151,7 @@ namespace ZaldaLor.Utilities
             imageHeadr.numberOfBadDetectors = reader.ReadInt32();//464
             // The 256 bytes are read only to advance the position; their contents are not stored
             // in the header.
-            byte[] detectorList = reader.ReadBytes(256);    //720
+            reader.ReadBytes(256);    //720
             imageHeadr.acquisitionNumber = reader.ReadUInt32();//724
             imageHeadr.imageNumber = reader.ReadUInt32();//728
             imageHeadr.expectedImages = reader.ReadUInt32();//732
@@ -182,7 +182,7 @@ namespace ZaldaLor.Utilities
             imageHeadr.fullRecon = reader.ReadInt32();//9524
             // The 64 bytes are read only to advance the position and keep later fields at their
             // offsets.
-            byte[] reserved = reader.ReadBytes(64); //9588
+            reader.ReadBytes(64); //9588
             imageHeadr.startingAcqNumber = reader.ReadUInt32();//9592
             imageHeadr.endingAcqNumber = reader.ReadUInt32();//9596
             imageHeadr.idr = reader.ReadInt32();//9600
@@ -213,7 +213,7 @@ namespace ZaldaLor.Utilities
             imageHeadr.swReserved = reader.ReadChars(4);//9744
             // The 2020 bytes are skipped to reach the entry fields; 9744 + 2020 = 11764, and the
             // next two reads end at 11768 and 11772.
-            byte[] padd = reader.ReadBytes(2020);
+            reader.ReadBytes(2020);
             imageHeadr.numberOfEntries = reader.ReadUInt32();//11768
             imageHeadr.LengthOfEachEntry = reader.ReadUInt32();//11772
             // If the data ends before the header is complete, a read throws EndOfStreamException
@@ -282,7 +282,7 @@ namespace ZaldaLor.Utilities
             imageHeadr.imageBlending = reader.ReadInt32();//456
             imageHeadr.tableHZeroPosition = reader.ReadSingle();//460
             imageHeadr.numberOfBadDetectors = reader.ReadInt32();//464
-            byte[] detectorList = reader.ReadBytes(256);    //720
+            reader.ReadBytes(256);    //720
             imageHeadr.acquisitionNumber = reader.ReadUInt32();//724
             imageHeadr.imageNumber = reader.ReadUInt32();//728
             imageHeadr.expectedImages = reader.ReadUInt32();//732
@@ -310,7 +310,7 @@ namespace ZaldaLor.Utilities
             imageHeadr.tracking = reader.ReadInt32();//9516
             imageHeadr.fullAcquisition = reader.ReadInt32();//9520
             imageHeadr.fullRecon = reader.ReadInt32();//9524
-            byte[] reserved = reader.ReadBytes(64); //9588
+            reader.ReadBytes(64); //9588
             imageHeadr.startingAcqNumber = reader.ReadUInt32();//9592
             imageHeadr.endingAcqNumber = reader.ReadUInt32();//9596
             imageHeadr.idr = reader.ReadInt32();//9600
@@ -339,7 +339,7 @@ namespace ZaldaLor.Utilities
             imageHeadr.phaseValue = reader.ReadInt32();//9736
             imageHeadr.mar = reader.ReadInt32();//9740
             imageHeadr.swReserved = reader.ReadChars(4);//9744
-            byte[] padd = reader.ReadBytes(2020);
+            reader.ReadBytes(2020);
             imageHeadr.numberOfEntries = reader.ReadUInt32();//11768
             imageHeadr.LengthOfEachEntry = reader.ReadUInt32();//11772
 
@@ -407,7 +407,7 @@ namespace ZaldaLor.Utilities
             imageHeadr.imageBlending = reader.ReadInt32();//456
             imageHeadr.tableHZeroPosition = reader.ReadSingle();//460
             imageHeadr.numberOfBadDetectors = reader.ReadInt32();//464
-            byte[] detectorList = reader.ReadBytes(256);    //720
+            reader.ReadBytes(256);    //720
             imageHeadr.acquisitionNumber = reader.ReadUInt32();//724
             imageHeadr.imageNumber = reader.ReadUInt32();//728
             imageHeadr.expectedImages = reader.ReadUInt32();//732
@@ -435,7 +435,7 @@ namespace ZaldaLor.Utilities
             imageHeadr.tracking = reader.ReadInt32();//9516
             imageHeadr.fullAcquisition = reader.ReadInt32();//9520
             imageHeadr.fullRecon = reader.ReadInt32();//9524
-            byte[] reserved = reader.ReadBytes(64); //9588
+            reader.ReadBytes(64); //9588
             imageHeadr.startingAcqNumber = reader.ReadUInt32();//9592
             imageHeadr.endingAcqNumber = reader.ReadUInt32();//9596
             imageHeadr.idr = reader.ReadInt32();//9600
@@ -464,7 +464,7 @@ namespace ZaldaLor.Utilities
             imageHeadr.phaseValue = reader.ReadInt32();//9736
             imageHeadr.mar = reader.ReadInt32();//9740
             imageHeadr.swReserved = reader.ReadChars(4);//9744
-            byte[] padd = reader.ReadBytes(2020);
+            reader.ReadBytes(2020);
             imageHeadr.numberOfEntries = reader.ReadUInt32();//11768
             imageHeadr.LengthOfEachEntry = reader.ReadUInt32();//11772
             return imageHeadr;
@@ -498,8 +498,6 @@ namespace ZaldaLor.Utilities
             if (!directoryInfo.Exists) Directory.CreateDirectory(strPath);
             string strFileName = DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss_fff");
 
-            MemoryStream mStream = new MemoryStream(buffer);
-            BinaryReader bReader = new BinaryReader(mStream);
             fileStream = File.Create(strPath + strFileName);
             fileStream.Write(buffer, 0, buffer.Length);
             fileStream.Close();
@@ -510,7 +508,6 @@ namespace ZaldaLor.Utilities
             MemoryStream mStream = new MemoryStream(values);
             mStream.Read(values, 0, values.Length);
             Console.WriteLine();
-            int[,] value = new int[32, 2];
             for (int index = 0; index < values.Length; index++)
             {
                 Console.WriteLine(values[index].ToString());
