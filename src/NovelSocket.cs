@@ -28,7 +28,7 @@ namespace ZaldaLor
         /// </summary>
         private static int bufferLength = 1024;
 
-        private static readonly object obj = new object();
+        private static readonly object socketLock = new object();
 
         public NovelSocket.RetrieveData retrieveHandler;
 
@@ -118,7 +118,7 @@ namespace ZaldaLor
             // socket is set to null before Shutdown wakes the pending receive, so CallReceive
             // stops instead of reconnecting or reading a socket closed on purpose.
             Socket socket;
-            lock (obj)
+            lock (socketLock)
             {
                 socket = this.socket;
                 this.socket = null;
@@ -346,7 +346,7 @@ namespace ZaldaLor
                 System.Threading.Thread.Sleep(10000);
                 continue;
             }
-            lock (obj)
+            lock (socketLock)
             {
                 if (socket != null)
                 {
@@ -364,7 +364,7 @@ namespace ZaldaLor
                 System.Threading.Thread.Sleep(10000);
                 continue;
             }
-            lock (obj)
+            lock (socketLock)
             {
                 if (socket != null)
                 {

@@ -18,7 +18,7 @@ namespace ZaldaLor
         /// A second set of callback-driven channels, used only by _Connect, Run, Disconnect and _SendMsg.
         /// </summary>
         private NovelSocket _imageSocket = new NovelSocket();
-        private NovelSocket _noImageSocket = new NovelSocket();
+        private NovelSocket _nonImageSocket = new NovelSocket();
         private NovelSocket _msgSocket = new NovelSocket();
 
         public DataArrive msgArrive;
@@ -31,15 +31,15 @@ namespace ZaldaLor
             nonImageSocket.retrieveHandler = RetrieveNonImageData;
             msgSocket.retrieveHandler = RetrieveMsg;
             this._imageSocket.OnDataReceive += _imageSocket_OnDataReceive;
-            this._noImageSocket.OnDataReceive += _noImageSocket_OnDataReceive;
+            this._nonImageSocket.OnDataReceive += _nonImageSocket_OnDataReceive;
             this._msgSocket.OnDataReceive += _msgSocket_OnDataReceive;
         }
 
-        private void _noImageSocket_OnDataReceive(byte[] obj)
+        private void _nonImageSocket_OnDataReceive(byte[] obj)
         {
             if (obj.Length > 0)
             {
-                System.Console.WriteLine("_noImageSocket_OnDataReceive");
+                System.Console.WriteLine("_nonImageSocket_OnDataReceive");
             }
         }
 
@@ -130,7 +130,7 @@ namespace ZaldaLor
         /// </summary>
         public int _Connect(string ip, UInt16 msgPort, UInt16 nonImagePort, UInt16 imagePort)
         {
-            int retVal = Convert.ToInt32(this._noImageSocket.Connect(ip, nonImagePort));
+            int retVal = Convert.ToInt32(this._nonImageSocket.Connect(ip, nonImagePort));
             if (retVal == 1)
             {
                 retVal = Convert.ToInt32(this._imageSocket.Connect(ip, imagePort));
@@ -149,7 +149,7 @@ namespace ZaldaLor
         public void Run()
         {
             this._imageSocket.Run();
-            this._noImageSocket.Run();
+            this._nonImageSocket.Run();
             this._msgSocket.Run();
         }
         /// <summary>
@@ -162,7 +162,7 @@ namespace ZaldaLor
             retVal = nonImageSocket.Disconnect() != 0 ? -1 : retVal;
             this._msgSocket.DisConnect();
             this._imageSocket.DisConnect();
-            this._noImageSocket.DisConnect();
+            this._nonImageSocket.DisConnect();
 
             return retVal;
         }

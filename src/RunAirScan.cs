@@ -46,9 +46,9 @@ namespace ZaldaLor
             binarywriter.Write(unused2);
 
             //PQAirScanData
-            foreach (Object obj in airScanData)
+            foreach (AirScanData scanData in airScanData)
             {
-                binarywriter.Write(((AirScanData)obj).ToByteArray());
+                binarywriter.Write(scanData.ToByteArray());
             }
 
             binarywriter.Flush();

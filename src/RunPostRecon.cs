@@ -31,9 +31,9 @@ namespace ZaldaLor
             binaryWriter.Write(messageHeader.ToByteArray());
             binaryWriter.Write(numberRecons);
 
-            foreach (Object obj in reconDatas)
+            foreach (ReconData reconData in reconDatas)
             {
-                binaryWriter.Write(((ReconData)obj).ToByteArray());
+                binaryWriter.Write(reconData.ToByteArray());
             }
 
             return addressStream.ToArray();

@@ -33,13 +33,13 @@ namespace ZaldaLor
             binaryWriter.Write(Header.ToByteArray());
             binaryWriter.Write(NumberOfClusters);
             binaryWriter.Write(numProspectiveRecons);
-            foreach (Object obj in ClusterDatas)
+            foreach (ClusterData clusterData in ClusterDatas)
             {
-                binaryWriter.Write(((ClusterData)obj).ToByteArray());
+                binaryWriter.Write(clusterData.ToByteArray());
             }
-            foreach (Object obj in ReconData)
+            foreach (ReconData reconData in ReconData)
             {
-                binaryWriter.Write(((ReconData)obj).ToByteArray());
+                binaryWriter.Write(reconData.ToByteArray());
             }
 
             return addressStream.ToArray();

@@ -115,15 +115,15 @@ namespace ZaldaLor
             if (header.CommandName.Trim().CompareTo("EvScanReady") == 0)
             {
                 BinaryReader br = new BinaryReader(new MemoryStream(buffer));
-                string ss = Encoding.UTF8.GetString(br.ReadBytes(64));
+                string scanSeriesId = Encoding.UTF8.GetString(br.ReadBytes(64));
                 if (startScanNotify_ != null)
                 {
-                    startScanNotify_(ss);
+                    startScanNotify_(scanSeriesId);
                 }
 
                 if (startCTScanNotify != null)
                 {
-                    startCTScanNotify(ss, false);
+                    startCTScanNotify(scanSeriesId, false);
                 }
 
             }
@@ -284,13 +284,13 @@ namespace ZaldaLor
                     bw.Write(item.Value.Buffer);
                     bw.Flush();
                 }
-                byte[] bb = ms.ToArray();
+                byte[] fileData = ms.ToArray();
                 ms.Seek(0, SeekOrigin.Begin);
                 BinaryReader br = new BinaryReader(ms, Encoding.UTF8);
                 br.ReadBytes(152);
-                string str = Encoding.UTF8.GetString(br.ReadBytes(64));
-                FileStream fs = File.Create(str);
-                fs.Write(bb, 0, bb.Length);
+                string fileName = Encoding.UTF8.GetString(br.ReadBytes(64));
+                FileStream fs = File.Create(fileName);
+                fs.Write(fileData, 0, fileData.Length);
                 fs.Flush();
                 fs.Close();
                 br.Close();

@@ -13,7 +13,7 @@ namespace ZaldaLor
         private SCModule sCModule;
         private RCModule rCModule;
         public Action<NovelImageInfo> ShowImageAction;
-        public Action<bool> TaskAction;
+        public Action<bool> ConnectStatusAction;
         public Dictionary<uint, RetrieveMessage> sCMsgCap = new Dictionary<uint, RetrieveMessage>(); // 存储不同任务ID的消息处理方法
         public Dictionary<uint, RetrievePacket> sCNonimageCap = new Dictionary<uint, RetrievePacket>(); // 存储不同任务ID的消息处理方法
         public Dictionary<uint, RetrievePacket> rCImageCap = new Dictionary<uint, RetrievePacket>(); // 存储不同任务ID的消息处理方法
@@ -23,7 +23,7 @@ namespace ZaldaLor
         private string appDir = AppDomain.CurrentDomain.BaseDirectory + "\\PixelData\\";
         #region 
         private bool isSaveFile = false;
-        private List<byte[]> lst = new List<byte[]>();
+        private List<byte[]> topoStrips = new List<byte[]>();
         private byte[] imagePixelData;
         ushort width;
         ushort height;
@@ -52,7 +52,7 @@ namespace ZaldaLor
             this.rCModule.imageArrive = RCImagePixels;
             sCModule.SCConnectStatus = (status) =>
             {
-                TaskAction?.Invoke(status);
+                ConnectStatusAction?.Invoke(status);
                 Console.WriteLine("TaskDistribution-->TaskDistribution:{0}", status);
             };
         }
@@ -313,7 +313,7 @@ namespace ZaldaLor
                             if (!totalLength.Equals(header.dataHeaderLength))
                             {
                                 byte[] readBuf = binaryReader.ReadBytes(Convert.ToInt32(pixels.Length - header.dataHeaderLength) + data.Length);
-                                lst.Add(readBuf);
+                                topoStrips.Add(readBuf);
                                 Console.WriteLine("BufferLength:{0}", data.Length);
                                 NovelLog.WriteLog(Log4NetLevel.DEBUG, "MelvaVo", GetType().Name, "RCImagePixels-> BufferLength  after:{0} ", data.Length);
                             }
@@ -322,13 +322,13 @@ namespace ZaldaLor
                                 ushort heightTotal = 0;
                                 width = 982;
                                 height = 20;
-                                foreach (var item in lst)
+                                foreach (var item in topoStrips)
                                 {
                                     curIndex += item.Length;
                                 }
                                 buffer = new byte[curIndex];
                                 curIndex = 0;
-                                foreach (var item in lst)
+                                foreach (var item in topoStrips)
                                 {
                                     curIndex += item.Length;
                                     index = curIndex - item.Length;
@@ -510,7 +510,7 @@ namespace ZaldaLor
                                 if (!totalLength.Equals(HeaderInfo.dataHeaderLength))
                             {
                                 byte[] readBuf = binaryReader.ReadBytes(Convert.ToInt32(pixels.Length - HeaderInfo.dataHeaderLength) + data.Length);
-                                lst.Add(readBuf);
+                                topoStrips.Add(readBuf);
                                 Console.WriteLine("BufferLength:{0}", data.Length);
                                 NovelLog.WriteLog(Log4NetLevel.DEBUG, "MelvaVo", GetType().Name, "RCImagePixels-> BufferLength  after:{0} ", data.Length);
                             }
@@ -519,13 +519,13 @@ namespace ZaldaLor
                                 ushort heightTotal = 0;
                                     width = 982;
                                 height = 20;
-                                foreach (var item in lst)
+                                foreach (var item in topoStrips)
                                 {
                                     curIndex += item.Length;
                                 }
                                 buffer = new byte[curIndex];
                                 curIndex = 0;
-                                foreach (var item in lst)
+                                foreach (var item in topoStrips)
                                 {
                                     curIndex += item.Length;
                                     index = curIndex - item.Length;
@@ -536,7 +536,7 @@ namespace ZaldaLor
 
                                 height = heightTotal;
                                 imagePixelData = buffer;
-                                lst.Clear();
+                                topoStrips.Clear();
                                 #region
                                 if (imagePixelData != null && ShowImageAction != null)
                                 {

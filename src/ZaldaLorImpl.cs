@@ -287,7 +287,7 @@ namespace ZaldaLor
 
         public void UpdateConnectStatus(Action<bool> action)
         {
-            taskDistribution.TaskAction = (bool connect) =>
+            taskDistribution.ConnectStatusAction = (bool connect) =>
             {
                 action?.Invoke(connect);
             };
