@@ -198,7 +198,7 @@ namespace ZaldaLor
             {
                 EndTbMvHz evEndTbMvHz = EndTbMvHz.ConvertBackToEndTbMvHz(buffer);
 
-                Debug.WriteLine("TbEndPosition:{0}", new object[] { evEndTbMvHz.absolutePosition });
+                Debug.WriteLine("TbEndPosition:{0}", evEndTbMvHz.absolutePosition);
             }
 
             if (header.CommandName.Trim().CompareTo("EvEStop") == 0)

@@ -218,7 +218,7 @@ namespace ZaldaLor
         /// </summary>
         public void Run()
         {
-            socket.BeginReceive(buffer, 0, bufferLength, SocketFlags.None, new AsyncCallback(CallReceive), socket);
+            socket.BeginReceive(buffer, 0, bufferLength, SocketFlags.None, CallReceive, socket);
         }
 
         /// <summary>

@@ -29,7 +29,7 @@ namespace ZaldaLor
             // A background thread is used so that it does not keep the process alive. It starts
             // here, before any connection exists.
             socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-            threadRetrieve = new Thread(new ThreadStart(retrieveData));
+            threadRetrieve = new Thread(retrieveData);
             threadRetrieve.IsBackground = true;
             threadRetrieve.Start();
         }

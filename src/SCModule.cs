@@ -26,8 +26,8 @@ namespace ZaldaLor
         NovelSocket _msgSocket = new NovelSocket();
         public SCModule()
         {
-            this.dataSocket.retrieveHandler = new NovelTcpSocket.RetrieveData(RetrieveData);
-            this.msgSocket.retrieveHandler = new NovelTcpSocket.RetrieveData(RetrieveMsg);
+            this.dataSocket.retrieveHandler = RetrieveData;
+            this.msgSocket.retrieveHandler = RetrieveMsg;
 
             _dataSocket.OnDataReceive += _dataSocket_OnDataReceive;
             _msgSocket.OnDataReceive += _msgSocket_OnDataReceive;

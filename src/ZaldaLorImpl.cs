@@ -32,20 +32,20 @@ namespace ZaldaLor
 
 
 
-            this.taskDistribution.rCMsgCap[TaskID.KeepAlive] = new TaskDistribution.RetrieveMessage(this.initTask.RetrieveRCMessage);
-            this.taskDistribution.rCMsgCap[TaskID.ScGetObject] = new TaskDistribution.RetrieveMessage(this.initTask.RetrieveRCMessage);
-            this.taskDistribution.sCMsgCap[TaskID.KeepAlive] = new TaskDistribution.RetrieveMessage(this.initTask.RetrieveSCMessage);
-            this.taskDistribution.sCMsgCap[TaskID.QueryHw] = new TaskDistribution.RetrieveMessage(this.initTask.RetrieveSCMessage);
-            this.taskDistribution.sCMsgCap[TaskID.ScGetObject] = new TaskDistribution.RetrieveMessage(this.initTask.RetrieveSCMessage);
-            this.taskDistribution.sCMsgCap[TaskID.EvHeatStorage] = new TaskDistribution.RetrieveMessage(this.initTask.RetrieveSCMessage);
+            this.taskDistribution.rCMsgCap[TaskID.KeepAlive] = this.initTask.RetrieveRCMessage;
+            this.taskDistribution.rCMsgCap[TaskID.ScGetObject] = this.initTask.RetrieveRCMessage;
+            this.taskDistribution.sCMsgCap[TaskID.KeepAlive] = this.initTask.RetrieveSCMessage;
+            this.taskDistribution.sCMsgCap[TaskID.QueryHw] = this.initTask.RetrieveSCMessage;
+            this.taskDistribution.sCMsgCap[TaskID.ScGetObject] = this.initTask.RetrieveSCMessage;
+            this.taskDistribution.sCMsgCap[TaskID.EvHeatStorage] = this.initTask.RetrieveSCMessage;
 
-            this.taskDistribution.rCImageCap[TaskID.Scan] = new TaskDistribution.RetrievePacket(this.scanTask.RetrieveRCImagePacket);
-            this.taskDistribution.rCMsgCap[TaskID.Scan] = new TaskDistribution.RetrieveMessage(this.scanTask.RetrieveRCMessage);
-            this.taskDistribution.sCMsgCap[TaskID.Scan] = new TaskDistribution.RetrieveMessage(this.scanTask.RetrieveSCMessage);
-            this.taskDistribution.sCMsgCap[TaskID.PostRecon] = new TaskDistribution.RetrieveMessage(this.scanTask.RetrieveSCMessage);
-            this.taskDistribution.sCMsgCap[TaskID.Movable] = new TaskDistribution.RetrieveMessage(this.scanTask.RetrieveSCMessage);
-            this.taskDistribution.sCMsgCap[TaskID.Warmup] = new TaskDistribution.RetrieveMessage(this.scanTask.RetrieveSCMessage);
-            this.taskDistribution.sCMsgCap[TaskID.AirCalibration] = new TaskDistribution.RetrieveMessage(scanTask.RetrieveSCMessage);
+            this.taskDistribution.rCImageCap[TaskID.Scan] = this.scanTask.RetrieveRCImagePacket;
+            this.taskDistribution.rCMsgCap[TaskID.Scan] = this.scanTask.RetrieveRCMessage;
+            this.taskDistribution.sCMsgCap[TaskID.Scan] = this.scanTask.RetrieveSCMessage;
+            this.taskDistribution.sCMsgCap[TaskID.PostRecon] = this.scanTask.RetrieveSCMessage;
+            this.taskDistribution.sCMsgCap[TaskID.Movable] = this.scanTask.RetrieveSCMessage;
+            this.taskDistribution.sCMsgCap[TaskID.Warmup] = this.scanTask.RetrieveSCMessage;
+            this.taskDistribution.sCMsgCap[TaskID.AirCalibration] = scanTask.RetrieveSCMessage;
           
          
         }
@@ -312,12 +312,11 @@ namespace ZaldaLor
         {
             if (action != null)
             {
-                this.scanTask.CurrentScanTaskInfo = new Action<ScanTaskProcessInfo>(
-                    (ScanTaskProcessInfo taskInfo) =>
+                this.scanTask.CurrentScanTaskInfo = (ScanTaskProcessInfo taskInfo) =>
                    {
                        if(taskInfo.CommandName.Trim()== "EndScan")
                        action?.Invoke(taskInfo);
-                   });
+                   };
             }
         }
 
