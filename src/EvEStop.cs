@@ -3,7 +3,7 @@ namespace ZaldaLor
     internal class EvEStop
     {
         /// <summary>
-        /// Not filled by any parser in this namespace.
+        /// InitTask fills these from the EvEStop message.
         /// </summary>
         public int emergencyStopStatus;
         public int ackRequired;

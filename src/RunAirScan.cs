@@ -18,8 +18,8 @@ namespace ZaldaLor
         public char[] unused2;
         public ArrayList airScanData;
         /// <summary>
-        /// Not written to the header, so header.DataSize stays at whatever MessageHeader gives by
-        /// default.
+        /// Bytes of one AirScanData block. ToByteArray does not use it; ScanTask.RunAirScan sets
+        /// header.DataSize to the count times this, plus 40.
         /// </summary>
         public uint dataSize = 308;
 
