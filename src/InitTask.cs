@@ -62,8 +62,8 @@ namespace ZaldaLor
                 if (ret == 0)
                 {
                     ret = this.rCModule.Connect(IP, rcMsgPort, rcNonimagePort, rcImagePort);
-                    this.sCModule._Connect(IP, scMsgPort, scNonimagePort);
-                    this.rCModule._Connect(IP, rcMsgPort, rcNonimagePort, rcImagePort);
+                    this.sCModule.ConnectCallbackChannels(IP, scMsgPort, scNonimagePort);
+                    this.rCModule.ConnectCallbackChannels(IP, rcMsgPort, rcNonimagePort, rcImagePort);
                     this.StartRunQueryHw();
                     Console.WriteLine("rCModule Connect:{0}", ret);
                 }

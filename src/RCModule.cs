@@ -15,7 +15,8 @@ namespace ZaldaLor
         private NovelTcpSocket msgSocket = new NovelTcpSocket();
 
         /// <summary>
-        /// A second set of callback-driven channels, used only by _Connect, Run, Disconnect and _SendMsg.
+        /// A second set of callback-driven channels, used only by ConnectCallbackChannels, Run,
+        /// Disconnect and SyncSendMsg.
         /// </summary>
         private NovelSocket _imageSocket = new NovelSocket();
         private NovelSocket _nonImageSocket = new NovelSocket();
@@ -128,7 +129,7 @@ namespace ZaldaLor
         /// Returns 1 only if all three connects succeeded in order; it stops at the first failure
         /// without closing earlier channels.
         /// </summary>
-        public int _Connect(string ip, UInt16 msgPort, UInt16 nonImagePort, UInt16 imagePort)
+        public int ConnectCallbackChannels(string ip, UInt16 msgPort, UInt16 nonImagePort, UInt16 imagePort)
         {
             int retVal = Convert.ToInt32(this._nonImageSocket.Connect(ip, nonImagePort));
             if (retVal == 1)
@@ -143,8 +144,8 @@ namespace ZaldaLor
             return retVal;
         }
         /// <summary>
-        /// Call only after a successful _Connect; each Run dereferences a socket that exists only
-        /// after Connect.
+        /// Call only after a successful ConnectCallbackChannels; each Run dereferences a socket that
+        /// exists only after Connect.
         /// </summary>
         public void Run()
         {
@@ -204,7 +205,7 @@ namespace ZaldaLor
             return msgSocket.Send(ref buffer);
         }
 
-        public int _SendMsg(ref byte[] buffer)
+        public int SyncSendMsg(ref byte[] buffer)
         {
             return Convert.ToInt32( _msgSocket.SyncSend(ref buffer));
         }

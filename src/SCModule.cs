@@ -107,7 +107,7 @@ namespace ZaldaLor
             return nRes;
         }
 
-        public Int32 _Connect(string ip, UInt16 msgPort, UInt16 dataPort)
+        public Int32 ConnectCallbackChannels(string ip, UInt16 msgPort, UInt16 dataPort)
         {
             Int32 nRes = Convert.ToInt32(_msgSocket.Connect(ip, msgPort));
             if (nRes == 1)
@@ -178,7 +178,7 @@ namespace ZaldaLor
         /// <summary>
         /// 消息发送
         /// </summary>
-        public Int32 _SendMsg(ref byte[] buffer)
+        public Int32 SyncSendMsg(ref byte[] buffer)
         {
 
             return Convert.ToInt32(_msgSocket.SyncSend(ref buffer));
