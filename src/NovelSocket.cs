@@ -339,25 +339,21 @@ namespace ZaldaLor
                 DelayRetry();
                 return;
             }
-            // Blocks this callback thread, retrying every ten seconds, until a reconnect succeeds.
-            while (isConnected == false && socket != null)
-            {
-                ReConnect();
-                System.Threading.Thread.Sleep(10000);
-                continue;
-            }
-            lock (socketLock)
-            {
-                if (socket != null)
-                {
-                    Run();
-                }
-            }
+            ResumeReceive();
         }
 
         private void DelayRetry()
         {
             ReConnect();
+            ResumeReceive();
+        }
+
+        /// <summary>
+        /// Blocks the callback thread, retrying every ten seconds, until a reconnect succeeds, then
+        /// posts the next read. It stops as soon as DisConnect has cleared the socket.
+        /// </summary>
+        private void ResumeReceive()
+        {
             while (isConnected == false && socket != null)
             {
                 ReConnect();
